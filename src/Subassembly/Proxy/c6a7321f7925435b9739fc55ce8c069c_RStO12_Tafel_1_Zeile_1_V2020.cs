@@ -31,8 +31,8 @@ namespace Subassembly
                 if (System.IO.File.Exists(proxyTemplate) == true)
                 {
                     DateTime proxyDllWriteTime = System.IO.File.GetLastWriteTime(path);
-                    DateTime proxyTemplateTIme = System.IO.File.GetLastWriteTime(proxyTemplate);
-                    if (proxyDllWriteTime < proxyTemplateTIme)
+                    DateTime proxyTemplateWriteTime = System.IO.File.GetLastWriteTime(proxyTemplate);
+                    if (proxyDllWriteTime < proxyTemplateWriteTime)
                         needToRecompile = true;
                 }
                 else
